@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Controls;
 using System.Windows;
 
-namespace Preview
+namespace ScreenWebcams.Preview
 {
     /// <summary>
     /// Wraps a native child window that holds the webcam preview inside WPF layout. Destroying this
