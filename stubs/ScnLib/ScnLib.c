@@ -14,11 +14,11 @@
 #include <wchar.h>
 #define API __declspec(dllexport)
 #define CALL __stdcall
-#define SEP '\\'
+#define SEP "\\"
 #else
 #define API __attribute__((visibility("default")))
 #define CALL
-#define SEP '/'
+#define SEP "/"
 #endif
 
 typedef uint16_t wch;
@@ -64,6 +64,14 @@ static size_t wlen(const wch *s)
     while (s[n])
         n++;
     return n;
+}
+
+static void append(wch *to, const char *ascii)
+{
+    size_t n = wlen(to);
+    while (*ascii && n < PATH_LEN - 1)
+        to[n++] = (wch)*ascii++;
+    to[n] = 0;
 }
 
 /* Opens a file by a UTF-16 path: directly on Windows, through UTF-8 elsewhere. */
@@ -127,16 +135,8 @@ static void homeDir(wch *to)
         to[n++] = (wch)c;
     }
 #endif
-    to[n++] = SEP;
     to[n] = 0;
-}
-
-static void append(wch *to, const char *ascii)
-{
-    size_t n = wlen(to);
-    while (*ascii && n < PATH_LEN - 1)
-        to[n++] = (wch)*ascii++;
-    to[n] = 0;
+    append(to, SEP);
 }
 
 /* The settings file lies in the home folder, named from the subkey with its separators as '_'. */
@@ -173,11 +173,7 @@ API void CALL ScnLib_InitializeW(const wch *arg)
         previewOn[i] = 0;
     }
     homeDir(blocks[1].videoPath);
-    append(blocks[1].videoPath, "Videos");
-    size_t n = wlen(blocks[1].videoPath);
-    blocks[1].videoPath[n] = SEP;
-    blocks[1].videoPath[n + 1] = 0;
-    append(blocks[1].videoPath, "ScreenWebcams.mp4");
+    append(blocks[1].videoPath, "Videos" SEP "ScreenWebcams.mp4");
     context = -1;
 }
 
