@@ -177,18 +177,6 @@ API void CALL ScnLib_InitializeW(const wch *arg)
     context = -1;
 }
 
-API void CALL ScnLib_StopRecording(void)
-{
-    if (recording && !paused)
-        elapsed += (long)(time(NULL) - runningSince);
-    recording = paused = 0;
-}
-
-API void CALL ScnLib_Uninitialize(void)
-{
-    ScnLib_StopRecording();
-}
-
 API void CALL ScnLib_LoadSettingsW(void *hKey, const wch *subKey)
 {
     (void)hKey;
@@ -324,6 +312,18 @@ API void CALL ScnLib_PauseRecording(void)
         elapsed += (long)(time(NULL) - runningSince);
         paused = 1;
     }
+}
+
+/* Stopping banks the running time as a pause does. */
+API void CALL ScnLib_StopRecording(void)
+{
+    ScnLib_PauseRecording();
+    recording = paused = 0;
+}
+
+API void CALL ScnLib_Uninitialize(void)
+{
+    ScnLib_StopRecording();
 }
 
 API void CALL ScnLib_ResumeRecording(void)
