@@ -58,7 +58,7 @@ namespace ScreenWebcams.Preview
                                 WS_CHILD | WS_VISIBLE | WS_CLIPSIBLINGS | WS_DISABLED,
                                 0, 0, 150, 112,
                                 hwndParent.Handle,
-                               (IntPtr)1, IntPtr.Zero, (IntPtr)0);
+                               (IntPtr)1, IntPtr.Zero, IntPtr.Zero);
 
             // Text may have been set before this window existed, so apply it as soon as the handle
             // is available.
@@ -72,9 +72,9 @@ namespace ScreenWebcams.Preview
             DestroyWindow(hwnd.Handle);
             // Switch to block, stop the webcam, then restore whichever context was current before,
             // so the caller's context is unchanged.
-            int op = GalvaDor.SDK.ScnLib_SetLayoutContext(block);
+            int previousContext = GalvaDor.SDK.ScnLib_SetLayoutContext(block);
             GalvaDor.SDK.ScnLib_SelectWebcamDevice(-1);//Stop
-            GalvaDor.SDK.ScnLib_SetLayoutContext(op);
+            GalvaDor.SDK.ScnLib_SetLayoutContext(previousContext);
         }
 
         protected override void Dispose(bool disposing)
