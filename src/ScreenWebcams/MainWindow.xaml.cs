@@ -281,7 +281,7 @@ namespace ScreenWebcams
             videoPath = videoPath.Replace("<", "");
             videoPath = videoPath.Replace(">", "");
 
-            string folder = Path.GetDirectoryName(videoPath.ToString());
+            string folder = Path.GetDirectoryName(videoPath);
             if (Directory.Exists(folder))
             {
                 // The folder is quoted so a path with spaces reaches Explorer as one argument.
@@ -570,7 +570,7 @@ namespace ScreenWebcams
                 // The relatively wider or taller dimension fills sizeView and the other shrinks.
                 // With 640 by 360, a 1920 by 1080 video keeps 640 by 360, 1024 by 768 gives 480 by
                 // 360, and 2560 by 1080 gives 640 by 270.
-                if ((double)webcamWidth / (double)webcamHeight > sizeView.Width / sizeView.Height)
+                if ((double)webcamWidth / webcamHeight > sizeView.Width / sizeView.Height)
                     viewHeight = sizeView.Width * webcamHeight / webcamWidth;
                 else
                     viewWidth = sizeView.Height * webcamWidth / webcamHeight;
